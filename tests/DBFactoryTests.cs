@@ -74,7 +74,7 @@ namespace Pririlor.DAL.Tests
             DBFactory db = new DBFactory();
             InsertTwo(db);
             DataSet dataSet = db.ExecuteDataSet("SELECT name FROM dal_items ORDER BY id", null);
-            Assert.Equal(1, dataSet.Tables.Count);
+            Assert.Single(dataSet.Tables);
             DataTable table = dataSet.Tables[0];
             Assert.Equal(new object[] { "apple", "pear" }, new[] { table.Rows[0]["name"], table.Rows[1]["name"] });
         }
