@@ -195,21 +195,29 @@ namespace Pririlor.DAL
             //Open a connection
             connection.Open();
 
-            //Prepare the command using the query
-            DbCommand command = instance.CreateCommand();
-            command.CommandText = cmdText;
-            command.Connection = connection;
+            try
+            {
+                //Prepare the command using the query
+                DbCommand command = instance.CreateCommand();
+                command.CommandText = cmdText;
+                command.Connection = connection;
 
-            //Attach the parameters to the command object
-            if (paramCollection != null)
-                foreach (DbParameter param in paramCollection)
-                    command.Parameters.Add(param);
+                //Attach the parameters to the command object
+                if (paramCollection != null)
+                    foreach (DbParameter param in paramCollection)
+                        command.Parameters.Add(param);
 
-            //Execute the query. CommandBehavior.CloseConnection closes the
-            //underlying connection when the caller closes the reader.
-            retVal = command.ExecuteReader(CommandBehavior.CloseConnection);
+                //Execute the query. CommandBehavior.CloseConnection closes the
+                //underlying connection when the caller closes the reader.
+                retVal = command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                // No reader holds the connection, so it is closed here
+                connection.Dispose();
+                throw;
+            }
 
-            // If ExecuteReader throws, the connection opened above is left open.
             return retVal;
         }
         #endregion

@@ -94,6 +94,10 @@ namespace Pririlor.DAL.Tests
                 Assert.Equal("pear", reader.GetString(0));
                 Assert.False(reader.Read());
             }
+            // A call that fails must give its connection back too: here a parameter already used
+            DbParameter[] used = { Parameter("name", "apple") };
+            db.ExecuteScalar("SELECT count(*) FROM dal_items WHERE name = @name", used);
+            Assert.Throws<InvalidOperationException>(() => db.ExecuteReader("SELECT @name", used));
             Assert.Equal(2L, db.ExecuteScalar("SELECT count(*) FROM dal_items", null));
         }
 
